@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace NAudio.Wave
 {
-    public class WasapiLoopbackCapture : IDisposable
+    public class WasapiLoopbackCapture
     {
         private readonly WaveFileReader reader;
         private volatile bool stopping;
