@@ -73,6 +73,15 @@ namespace ConsoleApp2
             {
                 Thread.Sleep(1000);
             }
+            // If maxTime ran out, stops the recording so that the file is finished.
+            if (capture.CaptureState != CaptureState.Stopped)
+            {
+                capture.StopRecording();
+                while (capture.CaptureState != CaptureState.Stopped)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
     }
 }

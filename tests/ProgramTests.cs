@@ -39,6 +39,11 @@ public class ProgramTests
     [Fact]
     public void EndsWhenMaxTimeRunsOut()
     {
-        Assert.True(Run(1, "-time 5 -maxTime 2").exited);
+        var (folder, source, exited) = Run(1, "-time 5 -maxTime 3");
+        Assert.True(exited);
+        using var reader = new WaveFileReader(Path.Combine(folder, "recorded.wav"));
+        var recorded = new byte[source.Length + 2];
+        Assert.Equal(source.Length, reader.Read(recorded, 0, recorded.Length));
+        Assert.Equal(source, recorded[..source.Length]);
     }
 }
