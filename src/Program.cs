@@ -13,7 +13,7 @@ namespace ConsoleApp2
             var maxTime = 200;
             var time = 20;
 
-            var outputFilePath = $"recorded.wav";
+            var outputFilePath = "recorded.wav";
 
             if (args != null)
             {
