@@ -43,7 +43,7 @@ namespace ConsoleApp2
             Console.WriteLine(Directory.GetCurrentDirectory());
             // Waits 20 seconds before capture begins.
             Thread.Sleep(20000);
-            string folderPath = Path.Combine(Directory.GetCurrentDirectory());
+            string folderPath = Directory.GetCurrentDirectory();
             Directory.CreateDirectory(folderPath);
             string filePath = Path.Combine(folderPath, outputFilePath);
             var capture = new WasapiLoopbackCapture();
